@@ -38,8 +38,8 @@ namespace ModelFramework
             // The slots are worked out once here from the 24 hour times; Arrival and Departure
             // have protected setters, so the two forms cannot drift apart through the public
             // surface.
-            ArrivalSlot = arrival.ToTimeSlotFrom24HrTime();     //time slot made from Arrival, for convenience
-            DepartureSlot = departure.ToTimeSlotFrom24HrTime(); //time slot made from Departure, for convenience
+            ArrivalSlot = ((double)arrival).ToTimeSlotFrom24HrTime();     //time slot made from Arrival, for convenience
+            DepartureSlot = ((double)departure).ToTimeSlotFrom24HrTime(); //time slot made from Departure, for convenience
             // Until a group is attached, the youngest person on each leg is the tour taker.
             Age = OutLowAge = InLowAge = age;
             PersonTypeId = personTypeId;

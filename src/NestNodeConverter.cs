@@ -17,7 +17,7 @@ namespace ModelFramework
             return objectType == typeof(NestNode);
         }
 
-        public override object ReadJson(JsonReader reader, Type objectType, object value, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null) return null;
             if (reader.TokenType != JsonToken.StartArray)
@@ -69,7 +69,7 @@ namespace ModelFramework
             return new NestNode(num, inc, nestNums.ToArray(), dataCols.ToArray());
         }
 
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        public override void WriteJson(JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
             // the NestNode and its deserializer is currently only used for input, when the configuration file needs to be processed. There's no need right now to serialized NestNodes back to a json stream
             // the 'raw' equivalent configuration is used to create the output
