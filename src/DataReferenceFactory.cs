@@ -208,7 +208,6 @@ namespace ModelFramework
 				if (dataReference is ComputedDataReference)
 				{
 					(dataReference as ComputedDataReference).Initialize(dataReferences);
-					break;
 				}
 			}
 		}

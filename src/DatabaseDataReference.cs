@@ -31,8 +31,7 @@ namespace ModelFramework
 			}
 			if (dataReference.ContainsKey("columns"))
 			{
-				// "columns" must already be an IList<string>; otherwise the cast throws.
-				DataNames = (IList<String>)dataReference["columns"];
+				DataNames = dataReference["columns"] as IList<String>;
 
 			}
 
