@@ -132,9 +132,9 @@ namespace ModelFramework
                     utils.CopyArrayRange(zones.AllData[idx] as System.Collections.IList, rowVals, arrayToArrayMap);
                 }
                 
-                // vals is indexed from 0 by the absolute row, so this works only when
-                // LocationStart is 1; otherwise the copy loop below reads unfilled rows.
-                vals[idx] = rowVals;
+                // vals is indexed from 0 by the function's own position, location LocationStart
+                // first.
+                vals[idx - (LocationStart - 1)] = rowVals;
             }
             for (int i = 0; i < Length; i++)
                 for (int j = 0; j < numCols; j++)
