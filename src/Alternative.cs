@@ -105,6 +105,7 @@ namespace ModelFramework
 			protected set
 			{
 				coefficientsForMutableData = value;
+				lengthOfMutableVectors = value.Length;
 			}
 		}
 
