@@ -27,10 +27,10 @@ namespace SocialExplorer.IO.FastDBF
 
         internal long RecordCount { get; set; }
 
-        internal int HeaderLength
-        {
-            get { return 32 + 32 * columns.Count + 1; }
-        }
+        /// <summary>
+        /// As read from the file; for a new table, what its columns take.
+        /// </summary>
+        internal int HeaderLength { get; private set; } = 33;
 
         /// <summary>
         /// The deletion flag plus every field.
@@ -42,6 +42,7 @@ namespace SocialExplorer.IO.FastDBF
             column.DataAddress = RecordLength;
             RecordLength += column.Length;
             columns.Add(column);
+            HeaderLength += 32;
         }
 
         internal void Write(BinaryWriter writer)
@@ -77,13 +78,16 @@ namespace SocialExplorer.IO.FastDBF
                 throw new InvalidDataException("The file is too short for a dBase header");
             }
             header.RecordCount = BitConverter.ToUInt32(fixedPart, 4);
-            int nColumns = (BitConverter.ToUInt16(fixedPart, 8) - 33) / 32;
-            for (int i = 0; i < nColumns; i++)
+            // Descriptors run up to the 0x0D terminator; the header may hold more bytes after it.
+            for (byte first = reader.ReadByte(); first != 0x0D; first = reader.ReadByte())
             {
-                var descriptor = reader.ReadBytes(32);
+                var descriptor = new byte[32];
+                descriptor[0] = first;
+                reader.Read(descriptor, 1, 31);
                 string name = Encoding.ASCII.GetString(descriptor, 0, 11).TrimEnd('\0', ' ');
                 header.AddColumn(new DbfColumn(name, DbfColumn.TypeFromCode((char)descriptor[11]), descriptor[16], descriptor[17]));
             }
+            header.HeaderLength = BitConverter.ToUInt16(fixedPart, 8);
             return header;
         }
     }
