@@ -14,13 +14,21 @@ namespace ModelFramework.Tests
         public void MonteCarloDrawsRepeatFromSeedOrIndex()
         {
             var weights = new[] { 1.0, 0.0, 3.0 };
-            var first = new MonteCarlo(new MonteCarloRandomGenerator(42));
-            var second = new MonteCarlo(new MonteCarloRandomGenerator(42));
-            var seeded = Enumerable.Range(0, 50).Select(i => first.ChooseAmongWeightedAlternatives(weights, 4.0, i)).ToList();
-            Assert.Equal(seeded, Enumerable.Range(0, 50).Select(i => second.ChooseAmongWeightedAlternatives(weights, 4.0, i)));
-            Assert.DoesNotContain(1, seeded);
-            Assert.Contains(0, seeded);
-            Assert.Contains(2, seeded);
+            Func<MonteCarlo, List<int>> draws = monteCarlo =>
+            {
+                var list = Enumerable.Range(0, 10).ToList();
+                monteCarlo.ShuffleList(list, 0);
+                return Enumerable.Range(0, 50).Select(i => monteCarlo.ChooseAmongWeightedAlternatives(weights, 4.0, i))
+                    .Concat(Enumerable.Range(0, 50).Select(i => monteCarlo.ChooseAmongOrderedAlternatives(new[] { 0.5, 1.0 }, i)))
+                    .Concat(Enumerable.Range(0, 50).Select(i => monteCarlo.ChooseAmongEquallyWeightedAlternatives(3, i)))
+                    .Concat(list).ToList();
+            };
+            var seeded = draws(new MonteCarlo(new MonteCarloRandomGenerator(42)));
+            Assert.Equal(seeded, draws(new MonteCarlo(new MonteCarloRandomGenerator(42))));
+            Assert.Equal(new[] { 0, 2 }, seeded.Take(50).Distinct().OrderBy(x => x));
+            Assert.Equal(new[] { 0, 1 }, seeded.Skip(50).Take(50).Distinct().OrderBy(x => x));
+            Assert.Equal(new[] { 0, 1, 2 }, seeded.Skip(100).Take(50).Distinct().OrderBy(x => x));
+            Assert.Equal(Enumerable.Range(0, 10), seeded.Skip(150).OrderBy(x => x));
 
             var random = new ReproducibleRandom(7);
             var indexed = new MonteCarlo(random);

@@ -36,12 +36,25 @@ namespace ModelFramework.Tests
             return null;
         }
 
+        private static readonly string TemporaryRoot = Path.Combine(Path.GetTempPath(), "ModelFramework.Tests." + Guid.NewGuid().ToString("N"));
+
+        static TestSupport()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                if (Directory.Exists(TemporaryRoot))
+                {
+                    Directory.Delete(TemporaryRoot, true);
+                }
+            };
+        }
+
         /// <summary>
-        /// A new empty folder under the system's temporary folder.
+        /// A new empty folder under a temporary folder that is removed when the tests end.
         /// </summary>
         public static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ModelFramework.Tests", Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(TemporaryRoot, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }
