@@ -134,7 +134,7 @@ namespace ModelFramework
 
 			public void Dispose()
 			{
-				list = null;
+				Reset();
 			}
 		}
 

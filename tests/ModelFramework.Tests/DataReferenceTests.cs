@@ -175,7 +175,13 @@ namespace ModelFramework.Tests
                 Assert.Equal(new[] { "ZONE", "POP" }, zones.DataNames);
                 var expected = new[] { new object[] { 1L, 100.5 }, new object[] { 2L, 250.0 } };
                 Assert.Equal(expected, zones.AllData.Cast<object[]>());
-                Assert.Equal(expected, zones.Cast<object[]>());
+                for (int pass = 0; pass < 2; pass++)
+                {
+                    var rows = new List<object[]>();
+                    foreach (object[] row in zones)
+                        rows.Add(row);
+                    Assert.Equal(expected, rows);
+                }
             }
         }
 
