@@ -80,9 +80,9 @@ namespace ModelFramework
             {
                 foreach (NestAlternative child in nest.NestAlternatives)
                 {
-                    // Each level multiplies in its nest's ExponentiatedDenominatorPart, so a
-                    // leaf's weight is the product along its path.
-                    TraverseNests(child, altWeights, alternativeList, weightOfParentNest * nest.ExponentiatedDenominatorPart);
+                    // Each level multiplies in its nest's ExponentiatedDenominatorPart over its own
+                    // sum, as a leaf nest does, so a leaf's weight is the product along its path.
+                    TraverseNests(child, altWeights, alternativeList, weightOfParentNest * nest.ExponentiatedDenominatorPart / nest.SumExponentiatedUtilities);
                 }
             }
             else

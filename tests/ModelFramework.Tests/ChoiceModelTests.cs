@@ -125,15 +125,32 @@ namespace ModelFramework.Tests
         public void NestedLogitOverTwoLevelTree()
         {
             var nodes = Serializer.Deserialize<NestNode[]>(
-                "[['nest',0,1.0,[],[1,2]], ['nest',1,0.5,[],[3,4]], ['nest',2,1.0,[0],[]], ['nest',3,0.5,[1,2],[]], ['nest',4,0.5,[3],[]]]");
+                "[['nest',0,1.0,[],[1,2]], ['nest',1,0.7,[],[3,4]], ['nest',2,0.9,[0,5],[]], ['nest',3,0.5,[1,2],[]], ['nest',4,0.8,[3,4],[]]]");
             var flag = new RecalculationFlag();
-            var alternatives = Alternatives(flag, 1, 2, 3, 4);
-            alternatives[2].IsEligible = false;
+            double[] e = new[] { 0.2, 0.9, -0.5, 0.4, 1.3, -0.1 }.Select(Math.Exp).ToArray();
+            var alternatives = Alternatives(flag, e);
+            alternatives[4].IsEligible = false;
+            e[4] = 0;
             var logit = new NestedLogit(new MonteCarlo(new ReproducibleRandom(3)));
 
             var choices = Choices(logit, logit.ConstructNestStructureFromNestNodes(nodes, alternatives), flag);
-            Assert.DoesNotContain(2, choices);
-            Assert.Equal(new[] { 0, 1, 3 }, choices.Distinct().Cast<int>().OrderBy(x => x));
+            Assert.DoesNotContain(4, choices);
+            Assert.Equal(new[] { 0, 1, 2, 3, 5 }, choices.Distinct().Cast<int>().OrderBy(x => x));
+
+            // Probability = P(nest | parent) down the path times P(alternative | leaf nest).
+            double s3 = e[1] + e[2], s4 = e[3] + e[4], s2 = e[0] + e[5];
+            double d3 = Math.Pow(s3, 0.5), d4 = Math.Pow(s4, 0.8), s1 = d3 + d4;
+            double d1 = Math.Pow(s1, 0.7), d2 = Math.Pow(s2, 0.9), pNest1 = d1 / (d1 + d2);
+            var expected = new double[6];
+            expected[0] = d2 / (d1 + d2) * e[0] / s2;
+            expected[5] = d2 / (d1 + d2) * e[5] / s2;
+            expected[1] = pNest1 * d3 / s1 * e[1] / s3;
+            expected[2] = pNest1 * d3 / s1 * e[2] / s3;
+            expected[3] = pNest1 * d4 / s1 * e[3] / s4;
+            double total = logit.altWeights.Sum();
+            var shares = logit.alternatives.Select((a, i) => new { Id = (int)a.IntrinsicValue, Share = logit.altWeights[i] / total });
+            foreach (var share in shares)
+                Assert.Equal(expected[share.Id], share.Share, 9);
         }
 
         [Fact]
