@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Utils;
 using System.Collections;
+using System.Globalization;
 using ModelFramework.Extensions;
 
 namespace ModelFramework
@@ -254,11 +255,11 @@ namespace ModelFramework
 				formula = formula.Replace("  ", " ");
 				string[] pieces = formula.Split(' ');
 				
-				// An operand without a colon must be a number, parsed with the current culture.
+				// An operand without a colon must be a number, parsed with the invariant culture.
 				if (!pieces[0].Contains(':'))
 				{
 					double d1;
-					bool success = double.TryParse(pieces[0], out d1);
+					bool success = double.TryParse(pieces[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d1);
 					if (!success)
 					{
 						throw new ModelFrameworkException(ModelFrameworkException.Subtype.ConfigurationError, string.Format("ComputedDataReference, couldn't parse formula '{0}' for column '{1}'", 
@@ -285,7 +286,7 @@ namespace ModelFramework
 				if (!pieces[2].Contains(':'))
 				{
 					double d1;
-					bool success = double.TryParse(pieces[2], out d1);
+					bool success = double.TryParse(pieces[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d1);
 					if (!success)
 					{
 						throw new ModelFrameworkException(ModelFrameworkException.Subtype.ConfigurationError, string.Format("ComputedDataReference, couldn't parse formula '{0}' for column '{1}'", 

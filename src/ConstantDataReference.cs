@@ -24,7 +24,7 @@ namespace ModelFramework
 			
 			if (dataReference.ContainsKey("isOutput"))
             {
-                IsOutput = bool.Parse(dataReference["isOutput"] as string);
+                IsOutput = bool.Parse(dataReference["isOutput"].ToString());
                 if (IsOutput)
                 {
 					throw new ModelFrameworkException(ModelFrameworkException.Subtype.Other, string.Format("Data reference {0} in configuration specifies isOutput:True; a 'constants' data reference is input-only.  Remove the isOutput argument or set it to False.", this.Name));

@@ -188,8 +188,8 @@ namespace ModelFramework
             }
 
 			// This assigns the configured column names to every reference type that does not set
-			// its own.
-			if (memberNamesRequired && (columnNames != null))
+			// its own; an unrecognised type returns null.
+			if (memberNamesRequired && (columnNames != null) && (dataRef != null))
 			{
 				dataRef.DataNames = columnNames;
 			}

@@ -25,9 +25,9 @@ namespace ModelFramework
 			this.Name = dataReference["name"] as string;
 			if (dataReference.ContainsKey("chunkSize"))
 			{
-				// chunkSize and isOutput must be stored as strings; a non-string value becomes
-				// null and Parse throws.
-				SuggestedChunkSize = Int32.Parse(dataReference["chunkSize"] as string);
+				// chunkSize and isOutput are parsed from their text, so a JSON value or a quoted
+				// string both work.
+				SuggestedChunkSize = Int32.Parse(dataReference["chunkSize"].ToString());
 			}
 			if (dataReference.ContainsKey("columns"))
 			{
@@ -38,7 +38,7 @@ namespace ModelFramework
 			IsOutput = false;
 			if (dataReference.ContainsKey("isOutput"))
 			{
-				IsOutput = Boolean.Parse(dataReference["isOutput"] as string);
+				IsOutput = Boolean.Parse(dataReference["isOutput"].ToString());
 			}
 
 		}

@@ -61,20 +61,19 @@ namespace ModelFramework
         /// <param name="delimiter">A string to be used to seperate the data columns in the data section.</param>
         public DelimitedDataReference(Dictionary<string, object> dataReference, string delimiter)
         {
-            // The "as string" casts yield null for non-string JSON values, so "hasHeader" and
-            // "isOutput" must be quoted strings in the configuration for Boolean.Parse to accept
-            // them.
+            // "hasHeader" and "isOutput" are parsed from their text, so a JSON boolean or a quoted
+            // string both work.
             Name = dataReference["name"] as string;
             Filename = dataReference["filename"] as string;
             data = new List<object>();
             Delimiter = delimiter;
             hasHeader = false;
             if (dataReference.ContainsKey("hasHeader"))
-                hasHeader = Boolean.Parse(dataReference["hasHeader"] as string);
+                hasHeader = Boolean.Parse(dataReference["hasHeader"].ToString());
 
             IsOutput = false;
             if (dataReference.ContainsKey("isOutput"))
-                IsOutput = Boolean.Parse(dataReference["isOutput"] as string);
+                IsOutput = Boolean.Parse(dataReference["isOutput"].ToString());
 
             if (IsOutput)
             {
@@ -88,9 +87,8 @@ namespace ModelFramework
 
                 foreach (JArray param in configParams)
                 {
-                    // The pair is only used to fill Header; Parameters stays empty after this
-                    // loop.
                     var kvp = new KeyValuePair<string, string>(param[0].ToString(), param[1].ToString());
+                    Parameters.Add(kvp);
                     Header[idx++] = kvp.Value;
                 }
 

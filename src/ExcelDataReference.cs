@@ -46,13 +46,13 @@ namespace ModelFramework
             fileName = dataReference["filename"] as string;
             queryString = dataReference["queryString"] as string;
             if ( dataReference.ContainsKey( "chunkSize" ) ) {
-                // These config values arrive as strings; a value that is not a string becomes null
-                // here and then fails in Parse.
-                SuggestedChunkSize = Int32.Parse( dataReference[ "chunkSize" ] as string );
+                // These config values are parsed from their text, so a JSON value or a quoted
+                // string both work.
+                SuggestedChunkSize = Int32.Parse( dataReference[ "chunkSize" ].ToString() );
             }
             IsOutput = false;
             if ( dataReference.ContainsKey( "isOutput" ) ) {
-                IsOutput = Boolean.Parse( ( dataReference[ "isOutput" ] as string ) );
+                IsOutput = Boolean.Parse( dataReference[ "isOutput" ].ToString() );
             }
         }
         #endregion

@@ -296,7 +296,7 @@ namespace ModelFramework
 
             if (dataReference.ContainsKey("isOutput"))
             {
-                IsOutput = Boolean.Parse(dataReference["isOutput"] as string);
+                IsOutput = Boolean.Parse(dataReference["isOutput"].ToString());
                 if (IsOutput)
                     throw new ModelFrameworkException(ModelFrameworkException.Subtype.Other,
                     string.Format("Data reference {0} in configuration specifies isOutput:True; a 'constants' data reference is input-only.  Remove the isOutput argument or set it to False.", Name));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Data;
 
@@ -56,21 +57,23 @@ namespace ModelFramework
 
 			startTime = null;
 			endTime = null;
+			// Each bound is read on its own, as text in the invariant culture, so the rules below
+			// see whichever of them is given.
 			if (dataReference.ContainsKey(START_TIME_KEYWORD))
 			{
-				// Presence of startTime alone triggers reading endTime, so a config with startTime
-				// but no endTime throws KeyNotFoundException here.
-				startTime = serializer.Deserialize<double>(dataReference[START_TIME_KEYWORD].ToString());
-				endTime = serializer.Deserialize<double>(dataReference[END_TIME_KEYWORD].ToString());
+				startTime = serializer.Deserialize<double>(Convert.ToString(dataReference[START_TIME_KEYWORD], CultureInfo.InvariantCulture));
+			}
+			if (dataReference.ContainsKey(END_TIME_KEYWORD))
+			{
+				endTime = serializer.Deserialize<double>(Convert.ToString(dataReference[END_TIME_KEYWORD], CultureInfo.InvariantCulture));
 			}
 			isHighwayTimeSpanMatrix = false;
 			if (dataReference.ContainsKey(IS_HIGHWAY_TIME_SPAN_KEYWORD))
 			{
-				isHighwayTimeSpanMatrix = serializer.Deserialize<bool>(dataReference[IS_HIGHWAY_TIME_SPAN_KEYWORD].ToString());
+				isHighwayTimeSpanMatrix = bool.Parse(dataReference[IS_HIGHWAY_TIME_SPAN_KEYWORD].ToString());
 			}
-			// A time-span matrix needs both bounds; only endTime is checked because startTime and
-			// endTime are always set together above.
-			if (isHighwayTimeSpanMatrix && !endTime.HasValue)
+			// A time-span matrix needs both bounds.
+			if (isHighwayTimeSpanMatrix && !(startTime.HasValue && endTime.HasValue))
 			{
 				throw new ModelFrameworkException(ModelFrameworkException.Subtype.Other, 
 					string.Format("Matrix data reference {0}: isHighwayTimeSpanMatrix is true in configuration file but startTime and/or endTime is not specified", name));

@@ -26,21 +26,21 @@ namespace ModelFramework
 
         #region Constructors
         /// <summary>
-        /// The "name" key is required and an absent key throws; "chunkSize" and "isOutput" are read
-        /// as strings, so a non-string value parses as null and throws.
+        /// The "name" key is required and an absent key throws; "chunkSize" and "isOutput" are
+        /// parsed from their text, so a JSON value or a quoted string both work.
         /// </summary>
         public MemoryDataReference(Dictionary<string, object> dataReference)
         {
             Name = dataReference["name"] as string;
             if (dataReference.ContainsKey("chunkSize"))
             {
-				SuggestedChunkSize = int.Parse(dataReference["chunkSize"] as string);
+				SuggestedChunkSize = int.Parse(dataReference["chunkSize"].ToString());
 			}
 
             IsOutput = false;
             if (dataReference.ContainsKey("isOutput"))
             {
-                IsOutput = bool.Parse(dataReference["isOutput"] as string);
+                IsOutput = bool.Parse(dataReference["isOutput"].ToString());
             }
 
             // DataNames are set by derived classes.
@@ -73,23 +73,23 @@ namespace ModelFramework
             }
             set
             {
-                Data = new T[value.Count][];
+                T[][] newData = new T[value.Count][];
                 
                 for (int i = 0; i < value.Count; i++)
                 {
                     T[] tmp = value[i] as T[];
                     // A null row, a row of another element type, or a row of the wrong length
-                    // rejects the whole assignment, after Data has already been replaced with a
-                    // partly filled array.
+                    // rejects the whole assignment and leaves Data as it was.
                     if (tmp != null && tmp.Length == DataNames.Count)
                     {
-                        Data[i] = tmp;
+                        newData[i] = tmp;
                     }
                     else
                     {
                         throw new ArgumentException("AllData must contain T[] with Length matching DataName.Count");
                     }
                 }
+                Data = newData;
             }
         }
 

@@ -119,14 +119,13 @@ namespace ModelFramework.Extensions
         }
 
         /// <summary>
-        /// The element type of the first destination slot picks the conversion for the whole row.
-        /// Any type other than object, double or int copies nothing, and an empty destination row
-        /// throws.
+        /// The element type of an array row, or else of the first destination slot, picks the
+        /// conversion for the whole row. Any type other than object, double or int copies nothing.
         /// </summary>
         public static void CopyMappedDataFromSource(this IDataReference destination, int destinationDimensionIndex, int?[] mapDestinationToSourceIndices, IList source)
         {
             IList dest = destination.AllData[destinationDimensionIndex] as IList;
-            Type destType = dest[0].GetType();
+            Type destType = dest.GetType().GetElementType() ?? dest[0].GetType();
             
             if (destType == typeof(Object))
             {

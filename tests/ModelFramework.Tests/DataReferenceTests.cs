@@ -62,6 +62,8 @@ namespace ModelFramework.Tests
                 "{'name':'g','type':'constantsgrid','columns':['c1','c2'],'rows':['r1'],'values':[[1,2],[3,4]]}"));
             Assert.Throws<ModelFrameworkException>(() => CreateDataReference(
                 "{'name':'g','type':'constantsgrid','columns':['c1','c2'],'rows':['r1','r2'],'values':[[1,2],[3,4,5]]}"));
+            var factory = new DataReferenceFactory(null, new Utils.Utils(), Serializer);
+            Assert.Null(factory.CreateDataReference(Serializer.Deserialize<Dictionary<string, object>>("{'name':'u','type':'unknown','columns':['a']}")));
         }
 
         [Fact]
@@ -76,6 +78,12 @@ namespace ModelFramework.Tests
 
             destination.CopyMappedDataFromSource(0, map, new object[] { "52000", 7 });
             Assert.Equal(new[] { 7.0, 52000.0, double.NaN }, (double[])destination.AllData[0]);
+
+            // An object[] row takes the source values as they are, whatever its first value holds.
+            var log = CreateDataReference("{'name':'log','type':'console','queryString':'{0}','parameters':[['z','zone'],['i','income']]}");
+            ((IOutputDataReference)log).AddData(new object[] { "none", null });
+            log.CopyMappedDataFromSource(0, log.MapDestinationColumnsFromSource(source, new Dictionary<string, string> { { "income", "hhinc" } }), new object[] { "52000", 7 });
+            Assert.Equal(new object[] { 7, "52000" }, (object[])log.AllData[0]);
         }
 
         [Fact]
@@ -84,12 +92,12 @@ namespace ModelFramework.Tests
             string folder = NewFolder();
             string input = Path.Combine(folder, "in.csv");
             File.WriteAllLines(input, new[] { "zone,pop", "1,100", "2,250" });
-            var reader = CreateDataReference("{'name':'in','type':'csvfile','hasHeader':'true','filename':FILE}".Replace("FILE", Quote(input)));
+            var reader = CreateDataReference("{'name':'in','type':'csvfile','hasHeader':true,'filename':FILE}".Replace("FILE", Quote(input)));
             Assert.Equal(new[] { new[] { "1", "100" }, new[] { "2", "250" } }, reader.Cast<string[]>());
 
             string output = Path.Combine(folder, "out.csv");
             var writer = (IOutputDataReference)CreateDataReference(
-                "{'name':'out','type':'delimited','isOutput':'true','filename':FILE,'parameters':[['zone','ZoneId'],['name','ZoneName']]}"
+                "{'name':'out','type':'delimited','isOutput':true,'filename':FILE,'parameters':[['zone','ZoneId'],['name','ZoneName']]}"
                 .Replace("FILE", Quote(output)));
             writer.AddData(new object[] { 1, "North, upper" });
             writer.AddData(new object[] { 2, "South" });
@@ -124,11 +132,13 @@ namespace ModelFramework.Tests
         [Fact]
         public void ComputedColumnsEvaluateFormulasOverOtherReferences()
         {
-            var refs = CreateDataReferences(@"[
+            // Decimal constants in formulas keep their point under a comma-decimal culture.
+            Dictionary<string, IDataReference> refs = null;
+            WithCommaDecimalCulture(() => refs = CreateDataReferences(@"[
                 {'name':'hh','type':'array','columns':['inc','size'],'data':[[0,0]]},
                 {'name':'calc','type':'computed','parameters':[['a','hh:inc + 1'],['b',':a * hh:size'],
                     ['rich','hh:inc >= 50'],['poor','hh:inc < 50'],['both',':rich and :poor'],['either',':rich or :poor']]},
-                {'name':'calc2','type':'computed','parameters':[['half','hh:size / 2'],['same','hh:size == 3']]}]");
+                {'name':'calc2','type':'computed','parameters':[['half','hh:size / 2'],['same','hh:size == 3'],['tenth','hh:size * 0.1']]}]"));
             var calc = (ComputedDataReference)refs["calc"];
             var calc2 = (ComputedDataReference)refs["calc2"];
             var household = new object[] { 60, 3 };
@@ -139,7 +149,7 @@ namespace ModelFramework.Tests
             calc2.ComputeColumns();
 
             Assert.Equal(new[] { 61.0, 183.0, 1.0, 0.0, 0.0, 1.0 }, calc.Data[0]);
-            Assert.Equal(new[] { 1.5, 1.0 }, calc2.Data[0]);
+            Assert.Equal(new[] { 1.5, 1.0, 0.3 }, calc2.Data[0].Select(v => Math.Round(v, 9)));
         }
 
         [Fact]

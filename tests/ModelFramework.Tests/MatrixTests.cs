@@ -75,7 +75,10 @@ namespace ModelFramework.Tests
                 Config(file, ",'matrixNames':['time'],'isHighwayTimeSpanMatrix':'true','startTime':14.25,'endTime':16.5")));
             Assert.Contains("startTime", notHalfHour.Message);
 
-            var afternoon = Factory.CreateMatrixDataReference(Config(file, ",'matrixNames':['time'],'isHighwayTimeSpanMatrix':'true','startTime':14.5,'endTime':16.5"));
+            // A JSON boolean and decimal times under a comma-decimal culture are read as written.
+            MatrixReaderDataReference afternoon = null;
+            WithCommaDecimalCulture(() => afternoon = Factory.CreateMatrixDataReference(
+                Config(file, ",'matrixNames':['time'],'isHighwayTimeSpanMatrix':true,'startTime':14.5,'endTime':16.5")));
             var night = Factory.CreateMatrixDataReference(Config(file, ",'matrixNames':['time'],'isHighwayTimeSpanMatrix':'true','startTime':22.5,'endTime':2.5"));
             Assert.True(afternoon.ContainsTime(15));
             Assert.False(afternoon.ContainsTime(17));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Data;
 
@@ -57,6 +58,24 @@ namespace ModelFramework.Tests
             string folder = Path.Combine(TemporaryRoot, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>
+        /// Runs the action under a culture whose decimal mark is a comma, then restores the
+        /// current culture.
+        /// </summary>
+        public static void WithCommaDecimalCulture(Action action)
+        {
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         /// <summary>
