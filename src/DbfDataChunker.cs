@@ -123,7 +123,7 @@ namespace ModelFramework
             {
                 string msg = String.Format(
                     "Calls to this method must be sequenced so that supplied zones are >= zone in prior call; previous call was for zone {1}", zoneId, currentZone);
-                throw new ArgumentOutOfRangeException(msg);
+                throw new ArgumentOutOfRangeException("zoneId", msg);
             }
             if (zoneId == currentZone)
             {

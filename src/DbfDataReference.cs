@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using SocialExplorer.IO.FastDBF;
 using Newtonsoft.Json;
 using System.IO;
@@ -65,9 +66,8 @@ namespace ModelFramework
             hasHeader = false;
             if (dataReference.ContainsKey("hasHeader"))
             {
-                // The value must be a JSON string such as "true"; a JSON boolean makes "as string"
-                // yield null and bool.Parse throw.
-                hasHeader = bool.Parse(dataReference["hasHeader"] as string);
+                // A JSON boolean or a string such as "true" both parse from their text.
+                hasHeader = bool.Parse(dataReference["hasHeader"].ToString());
             }
             if (dataReference.ContainsKey("maxrecords"))
             {
@@ -81,9 +81,9 @@ namespace ModelFramework
             IsOutput = false;
             if (dataReference.ContainsKey("isOutput"))
             {
-                // Also parsed from a string, unlike deferredLoad below, which is cast straight to
+                // Also parsed from its text, unlike deferredLoad below, which is cast straight to
                 // bool.
-                IsOutput = bool.Parse(dataReference["isOutput"] as string);
+                IsOutput = bool.Parse(dataReference["isOutput"].ToString());
             }
 
             if (IsOutput)
@@ -377,48 +377,47 @@ namespace ModelFramework
         public void WriteRecord(object[] row)
         {
             // Columns are matched by position: row[j] maps to ColumnSpecs[j] and to dbf column j.
-            int j;
-            for (j = 0; j < Header.Count; j++)
+            // The shared outputRecord is filled and written under one lock, so concurrent callers
+            // cannot overwrite each other's values.
+            lock (outputFile)
             {
-                if (row[j] != null)
+                int j;
+                for (j = 0; j < Header.Count; j++)
                 {
-                    ColumnDefinition colSpec = ColumnSpecs[j];
-                    try
+                    if (row[j] != null)
                     {
-                        if (colSpec.DataType == ColumnDefinition.DbfDataType.Number)
+                        ColumnDefinition colSpec = ColumnSpecs[j];
+                        try
                         {
-                            if (row[j] is double)
+                            if (colSpec.DataType == ColumnDefinition.DbfDataType.Number)
                             {
-                                // A double is rounded to the column's decimals first. Example with
-                                // NDecimals 2: 3.14159 -> "3.14".
-                                outputRecord[j] = Math.Round((double)row[j], colSpec.NDecimals).ToString(colSpec.DoubleFormat);
+                                if (row[j] is double)
+                                {
+                                    // A double is rounded to the column's decimals first. Example with
+                                    // NDecimals 2: 3.14159 -> "3.14".
+                                    outputRecord[j] = Math.Round((double)row[j], colSpec.NDecimals).ToString(colSpec.DoubleFormat, CultureInfo.InvariantCulture);
+                                }
+                                else
+                                {
+                                    outputRecord[j] = row[j].ToString().Trim();
+                                }
                             }
                             else
                             {
+                                // for decimal, ensure there's no blank space before writing
                                 outputRecord[j] = row[j].ToString().Trim();
                             }
                         }
-                        else
+                        catch (SocialExplorer.IO.FastDBF.DbfDataTruncateException ex)
                         {
-                            // for decimal, ensure there's no blank space before writing
-                            outputRecord[j] = row[j].ToString().Trim();
+                            string errMsg = string.Format("Output (dbf) Data Reference '{0}':\nData truncation error writing value '{1}' for the '{2}' column.\n The definition for this column is: Data Type:{3}, Length:{4}, Number of decimals:{5}. {6}",
+                                Name, row[j], Header[j], Enum.GetName(typeof(ColumnDefinition.DbfDataType), ColumnSpecs[j].DataType), ColumnSpecs[j].Length, ColumnSpecs[j].NDecimals,
+                                ColumnSpecs[j].DataType == ColumnDefinition.DbfDataType.Number ? "(Note: length must accommodate decimal point and minus sign if any.)" : "");
+                            log.ErrorFormat(errMsg);
+                            throw new ModelFrameworkException(ModelFrameworkException.Subtype.Other, errMsg);
                         }
                     }
-                    catch (SocialExplorer.IO.FastDBF.DbfDataTruncateException ex)
-                    {
-                        string errMsg = string.Format("Output (dbf) Data Reference '{0}':\nData truncation error writing value '{1}' for the '{2}' column.\n The definition for this column is: Data Type:{3}, Length:{4}, Number of decimals:{5}. {6}",
-                            Name, row[j], Header[j], Enum.GetName(typeof(ColumnDefinition.DbfDataType), ColumnSpecs[j].DataType), ColumnSpecs[j].Length, ColumnSpecs[j].NDecimals,
-                            ColumnSpecs[j].DataType == ColumnDefinition.DbfDataType.Number ? "(Note: length must accommodate decimal point and minus sign if any.)" : "");
-                        log.ErrorFormat(errMsg);
-                        throw new ModelFrameworkException(ModelFrameworkException.Subtype.Other, errMsg);
-                    }
                 }
-            }
-            // Only the write itself is locked; the fields set above go into the shared
-            // outputRecord without the lock, so concurrent callers can overwrite each other's
-            // values.
-            lock (outputFile)
-            {
                 outputFile.Write(outputRecord, true);
             }
         }
@@ -442,7 +441,7 @@ namespace ModelFramework
                         {
                             if (row[j] is double)
                             {
-                                outputRecord[j] = Math.Round((double)row[j], colSpec.NDecimals).ToString(colSpec.DoubleFormat);
+                                outputRecord[j] = Math.Round((double)row[j], colSpec.NDecimals).ToString(colSpec.DoubleFormat, CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -651,9 +650,8 @@ namespace ModelFramework
                     else
                     {
                         double d;
-                        // Parsed with the current culture, so a culture with a comma decimal
-                        // separator can turn "1.5" into a string or a different number.
-                        if (double.TryParse(rec, out d)) return (d);
+                        // dBase stores a point as the decimal mark, whatever the current culture.
+                        if (double.TryParse(rec, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) return (d);
                     }
                     break;
                 case ColumnDefinition.DbfDataType.Integer:

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using SocialExplorer.IO.FastDBF;
 using Utils;
 using System.Reflection;
@@ -161,7 +162,7 @@ namespace ModelFramework
                                 continue; //unparsable values are left null
                             }
                             double theDouble;
-                            if ( Double.TryParse( datastring, out theDouble ) ) { 
+                            if ( Double.TryParse( datastring, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out theDouble ) ) { 
                                 dataFromDbfForCurrentRecord[i] = theDouble; 
                                 continue; 
                             }

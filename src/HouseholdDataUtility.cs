@@ -177,10 +177,13 @@ namespace ModelFramework
 				return personsForHh;
 			}
 
+			// neighbours belong to the matched person's household, whichever comparer column holds its id
+			int hhid = personsInCurrentZone[matchingIndex].GetInt(col_person_hhid);
+
 			// check forward in list from the matched index for additional persons
 			for (int i = matchingIndex; i < personsInCurrentZone.Count; i++)
 			{
-				if (personsInCurrentZone[i].GetInt( col_person_hhid) != secondValue)
+				if (personsInCurrentZone[i].GetInt( col_person_hhid) != hhid)
 				{
 					break;
 				}
@@ -190,7 +193,7 @@ namespace ModelFramework
 			// check backwards in list from the matched index for additional persons
 			for (int i = matchingIndex - 1; i >= 0; i--)
 			{
-				if (personsInCurrentZone[i].GetInt( col_person_hhid) != secondValue)
+				if (personsInCurrentZone[i].GetInt( col_person_hhid) != hhid)
 				{
 					break;
 				}

@@ -121,8 +121,8 @@ namespace ModelFramework.Extensions
                 }
             }
 
-            // With no firstRepresentative, reading starts here and collects matches only if the
-            // very next row has the desired value.
+            // With no firstRepresentative, reading starts here; rows below the desired value are
+            // skipped, and the first larger one is kept as the read-ahead row.
             while (enumerator.MoveNext())
             {
                 IList row = enumerator.Current as IList;
@@ -131,6 +131,10 @@ namespace ModelFramework.Extensions
                 if (rowValue == desiredAttributeValue)
                 {
                     data.Add(row);
+                }
+                else if (rowValue < desiredAttributeValue)
+                {
+                    continue;
                 }
                 else
                 {

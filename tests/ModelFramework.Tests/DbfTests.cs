@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ModelFramework.Extensions;
 using Xunit;
 using static ModelFramework.DbfDataReference.ColumnDefinition;
@@ -63,7 +64,10 @@ namespace ModelFramework.Tests
         [Fact]
         public void TableRowsComeInConfiguredOrderAndTypes()
         {
-            var table = Input(ZoneTable(), "'name','zone','big','inc','cnt'");
+            // A dBase number keeps its decimal point under a comma-decimal culture.
+            string file = ZoneTable();
+            DbfDataReference table = null;
+            WithCommaDecimalCulture(() => table = Input(file, "'name','zone','big','inc','cnt'"));
 
             Assert.Equal(new[] { "name", "zone", "big", "inc", "cnt" }, table.DataNames);
             var rows = Rows(table);
@@ -91,11 +95,11 @@ namespace ModelFramework.Tests
         [Fact]
         public void DeferredLoadReadsTheFileOnEachEnumeration()
         {
-            var table = Input(ZoneTable(), "'HHID','ZONE'", ",'deferredLoad':true");
+            var table = Input(ZoneTable(), "'HHID','ZONE','INC'", ",'deferredLoad':true");
 
             Assert.Empty(table.AllData);
-            var expected = new[] { new object[] { 11, 2 }, new object[] { 12, 1 }, new object[] { 13, 2 }, new object[] { 14, 1 } };
-            Assert.Equal(expected, Rows(table));
+            var expected = new[] { new object[] { 11, 2, 10.5 }, new object[] { 12, 1, 2.25 }, new object[] { 13, 2, 0.5 }, new object[] { 14, 1, 1.0 } };
+            WithCommaDecimalCulture(() => Assert.Equal(expected, Rows(table)));
             var enumerator = (DbfDataReferenceEnumerator)table.GetEnumerator();
             enumerator.MoveNext();
             enumerator.MoveNext();
@@ -117,7 +121,8 @@ namespace ModelFramework.Tests
             Assert.Equal(new[] { new object[] { 1, 4 }, new object[] { 2, 10 } }, Rows(Input(legacy, "'ZONE','VALUE'")));
 
             var columns = new[] { Column("NAME", DbfDataType.Character, 6), Column("INC", DbfDataType.Number, 8, 2), Column("CNT", DbfDataType.Integer, 10) };
-            string typed = WriteTable(columns, new object[] { "north", 12.346, 3 }, new object[] { "south", 7, -2 });
+            string typed = null;
+            WithCommaDecimalCulture(() => typed = WriteTable(columns, new object[] { "north", 12.346, 3 }, new object[] { "south", 7, -2 }));
             Assert.Equal(new[] { new object[] { "north", 12.35, 3 }, new object[] { "south", 7.0, -2 } }, Rows(Input(typed, "'NAME','INC','CNT'")));
 
             string streamed = System.IO.Path.Combine(folder, "streamed.dbf");
@@ -127,6 +132,20 @@ namespace ModelFramework.Tests
             writer.WriteRecord(new object[] { "west", null, 8 });
             writer.CloseFile();
             Assert.Equal(new[] { new object[] { "east", 1.5, 9 }, new object[] { "west", 1.5, 8 } }, Rows(Input(streamed, "'NAME','INC','CNT'")));
+
+            // Rows written at once from several threads each keep their own values.
+            string shared = System.IO.Path.Combine(folder, "shared.dbf");
+            var sharedWriter = Output(shared, "NAME", "INC", "CNT");
+            sharedWriter.OpenFileForWriting(columns);
+            Task.WaitAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            {
+                for (int i = t; i < 20000; i += 4)
+                    sharedWriter.WriteRecord(new object[] { "r" + i, i + 0.5, i });
+            }, TaskCreationOptions.LongRunning)).ToArray());
+            sharedWriter.CloseFile();
+            var rows = Rows(Input(shared, "'NAME','INC','CNT'"));
+            Assert.Equal(Enumerable.Range(0, 20000), rows.Select(r => (int)r[2]).OrderBy(x => x));
+            Assert.All(rows, r => Assert.Equal(new object[] { "r" + r[2], (int)r[2] + 0.5 }, r.Take(2)));
         }
 
         [Fact]
@@ -221,6 +240,8 @@ namespace ModelFramework.Tests
                 Assert.Equal(new[] { 21 }, Column(households, 0));
                 utility.InitializeComparer(2, 1);
                 Assert.Equal(new[] { 2, 3 }, Column(utility.GetPersonsForHousehold(2, 21), 0).OrderBy(x => x));
+                utility.InitializeComparer(1, 2);
+                Assert.Equal(new[] { 2, 3 }, Column(utility.GetPersonsForHousehold(21, 2), 0).OrderBy(x => x));
 
                 Assert.True(utility.GetHouseholdDataForNextZone(out households, out zone));
                 Assert.Equal(4, zone);
@@ -248,6 +269,12 @@ namespace ModelFramework.Tests
             Assert.Equal(new[] { 41 }, Column(enumerator.GetDataForMatchingAttributeValue(after, 1, out again, 4), 0));
             Assert.Null(again);
             enumerator.Dispose();
+
+            // With no read-ahead row, rows below the desired value are skipped too.
+            var fresh = (DbfDataReferenceEnumerator)Households(",'deferredLoad':true").GetEnumerator();
+            Assert.Equal(new[] { 21 }, Column(fresh.GetDataForMatchingAttributeValue(null, 1, out after, 2), 0));
+            Assert.Equal(41, Convert.ToInt32(after[0]));
+            fresh.Dispose();
         }
     }
 }
