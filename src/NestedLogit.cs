@@ -21,7 +21,8 @@ namespace ModelFramework
         /// </summary>
         public IAlternative Choose(NestAlternative[] nestAlternatives, RecalculationFlag sharedFlag, int randomIndex)
         {
-            bool singleLevelTree = true;
+            // Alternatives directly under the root need the full traversal, which reaches them.
+            bool singleLevelTree = nestAlternatives[0].Alternatives == null;
             for (int nestIdx = 1; nestIdx < nestAlternatives.Length; nestIdx++)
             {
                 NestAlternative nest = nestAlternatives[nestIdx];
@@ -32,7 +33,7 @@ namespace ModelFramework
                 }
             }
             // Walks nests from last to first so child nests are computed before the parents listed
-            // ahead of them; the root is skipped.
+            // ahead of them; the root is skipped unless it holds alternatives of its own.
             for (int nestIdx = nestAlternatives.Length - 1; nestIdx >= 0; nestIdx--)
             {
                 NestAlternative nest = nestAlternatives[nestIdx];
@@ -42,7 +43,7 @@ namespace ModelFramework
                     foreach (NestAlternative alt in nest.NestAlternatives)
                         sumExpUtils += alt.ExponentiatedDenominatorPart;
                 }
-                if (nestIdx != 0)
+                if (nestIdx != 0 || nest.Alternatives != null)
                 {
                     nest.Calc_SumExponentiatedUtilities();
                     nest.Calc_NestWeight();
@@ -85,10 +86,10 @@ namespace ModelFramework
                     TraverseNests(child, altWeights, alternativeList, weightOfParentNest * nest.ExponentiatedDenominatorPart / nest.SumExponentiatedUtilities);
                 }
             }
-            else
+            if (nest.Alternatives != null)
             {
-                // A leaf nest's share is its denominator part over its own sum; with 0.4 and 2.0,
-                // an alternative with exp-utility 1.5 under parent weight 1 gets 0.3.
+                // A nest's own alternatives share its denominator part over its own sum; with 0.4
+                // and 2.0, an alternative with exp-utility 1.5 under parent weight 1 gets 0.3.
                 double nestFraction = nest.ExponentiatedDenominatorPart / nest.SumExponentiatedUtilities;
                 foreach (IAlternative chAlt in nest.Alternatives)
                 {

@@ -37,7 +37,12 @@ namespace ModelFramework
         {
             // Seed plus index can overflow; in the default unchecked context it wraps around.
             byte[] bytes = BitConverter.GetBytes(this.Seed + value);
-            byte[] hash = this.hashAlgorithm.ComputeHash(bytes);
+            byte[] hash;
+            // ComputeHash on the shared MD5 instance is not thread-safe, so every draw locks it.
+            lock (this.hashAlgorithm)
+            {
+                hash = this.hashAlgorithm.ComputeHash(bytes);
+            }
             // Math.Abs throws OverflowException when the hash's first four bytes read as
             // Int32.MinValue.
             int result = Math.Abs(BitConverter.ToInt32(hash, 0));
@@ -50,7 +55,7 @@ namespace ModelFramework
             {
                 int returnVal;
                 // Locks the hash object because ComputeHash on a shared MD5 instance is not
-                // thread-safe; the double indexers call it without this lock.
+                // thread-safe.
                 lock (this.hashAlgorithm)
                 {
                     returnVal = this.GetRandom(index, maxValue);
@@ -64,9 +69,9 @@ namespace ModelFramework
             int hashCode = this.Hash(value);
             const double MaxRandomValue = Int32.MaxValue;
             double temp = (double)hashCode / MaxRandomValue;
-            // The result is in 0..maxValue-1, except that a hash of exactly Int32.MaxValue gives
-            // maxValue.
-            return (int)Math.Floor(temp * maxValue);
+            // The result is in 0..maxValue-1; a hash of exactly Int32.MaxValue is taken as the
+            // last of them.
+            return Math.Min((int)Math.Floor(temp * maxValue), maxValue - 1);
             
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using static ModelFramework.Tests.TestSupport;
 
@@ -31,6 +32,15 @@ namespace ModelFramework.Tests
             Assert.Equal(Enumerable.Range(0, 10), seeded.Skip(150).OrderBy(x => x));
 
             var random = new ReproducibleRandom(7);
+            // Draws from many threads at once on one generator match the same draws made one by one.
+            var parallel = new double[20000];
+            Task.WaitAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            {
+                for (int i = t; i < parallel.Length; i += 4)
+                    parallel[i] = random[i, 2.0];
+            }, TaskCreationOptions.LongRunning)).ToArray());
+            var single = new ReproducibleRandom(7);
+            Assert.Equal(Enumerable.Range(0, parallel.Length).Select(i => single[i] * 2.0), parallel);
             var indexed = new MonteCarlo(random);
             var cumulative = new[] { 0.2, 0.5, 1.0 };
             for (int index = 0; index < 100; index++)
@@ -119,13 +129,22 @@ namespace ModelFramework.Tests
             Assert.DoesNotContain(1, choices);
             Assert.Contains(0, choices);
             Assert.Contains(2, choices);
+
+            // Alternatives directly under the root, beside a nest, as in ((1, 2), 3): 1 * sqrt(3) / 3,
+            // 2 * sqrt(3) / 3 and 3.
+            nodes = Serializer.Deserialize<NestNode[]>("[['nest',0,1.0,[2],[1]], ['nest',1,0.5,[0,1],[]]]");
+            flag = new RecalculationFlag();
+            alternatives = Alternatives(flag, 1, 2, 3);
+            nests = logit.ConstructNestStructureFromNestNodes(nodes, alternatives);
+            Assert.Contains(2, Choices(logit, nests, flag));
+            Assert.Equal(new[] { 1 / Math.Sqrt(3), 2 / Math.Sqrt(3), 3 }.Select(w => Math.Round(w, 9)), logit.altWeights.Select(w => Math.Round(w, 9)));
         }
 
         [Fact]
         public void NestedLogitOverTwoLevelTree()
         {
             var nodes = Serializer.Deserialize<NestNode[]>(
-                "[['nest',0,1.0,[],[1,2]], ['nest',1,0.7,[],[3,4]], ['nest',2,0.9,[0,5],[]], ['nest',3,0.5,[1,2],[]], ['nest',4,0.8,[3,4],[]]]");
+                "[['nest',0,1.0,[],[1,2]], ['nest',1,0.7,[5],[3,4]], ['nest',2,0.9,[0],[]], ['nest',3,0.5,[1,2],[]], ['nest',4,0.8,[3,4],[]]]");
             var flag = new RecalculationFlag();
             double[] e = new[] { 0.2, 0.9, -0.5, 0.4, 1.3, -0.1 }.Select(Math.Exp).ToArray();
             var alternatives = Alternatives(flag, e);
@@ -137,13 +156,14 @@ namespace ModelFramework.Tests
             Assert.DoesNotContain(4, choices);
             Assert.Equal(new[] { 0, 1, 2, 3, 5 }, choices.Distinct().Cast<int>().OrderBy(x => x));
 
-            // Probability = P(nest | parent) down the path times P(alternative | leaf nest).
-            double s3 = e[1] + e[2], s4 = e[3] + e[4], s2 = e[0] + e[5];
-            double d3 = Math.Pow(s3, 0.5), d4 = Math.Pow(s4, 0.8), s1 = d3 + d4;
+            // Probability = P(nest | parent) down the path times P(alternative | its nest); nest 1
+            // holds alternative 5 beside nests 3 and 4.
+            double s3 = e[1] + e[2], s4 = e[3] + e[4], s2 = e[0];
+            double d3 = Math.Pow(s3, 0.5), d4 = Math.Pow(s4, 0.8), s1 = e[5] + d3 + d4;
             double d1 = Math.Pow(s1, 0.7), d2 = Math.Pow(s2, 0.9), pNest1 = d1 / (d1 + d2);
             var expected = new double[6];
             expected[0] = d2 / (d1 + d2) * e[0] / s2;
-            expected[5] = d2 / (d1 + d2) * e[5] / s2;
+            expected[5] = pNest1 * e[5] / s1;
             expected[1] = pNest1 * d3 / s1 * e[1] / s3;
             expected[2] = pNest1 * d3 / s1 * e[2] / s3;
             expected[3] = pNest1 * d4 / s1 * e[3] / s4;
