@@ -94,12 +94,12 @@ namespace ModelFramework
                 retVal.Add(newSegDef);
             }
 
-            // Each map must point to an existing segment definition. Only indices that are too
-            // high are rejected here; a negative index is never matched and is silently ignored.
+            // Each map must point to an existing segment definition; an index that is negative or
+            // too high is rejected here.
             int maxSegIndex = retVal.Count - 1;
             foreach (int key in seglists.Keys)
             {
-                if (key > maxSegIndex)
+                if (key < 0 || key > maxSegIndex)
                 {
                     throw new ModelFrameworkException(ModelFrameworkException.Subtype.ConfigurationError,
                         string.Format("segmentCoeffMap contains entry for 'Segment': {0} that doesn't exist in segmentDefinitions array", key));
@@ -108,7 +108,7 @@ namespace ModelFramework
 
             foreach (int key in slists.Keys)
             {
-                if (key > maxSegIndex)
+                if (key < 0 || key > maxSegIndex)
                 {
                     throw new ModelFrameworkException(ModelFrameworkException.Subtype.ConfigurationError,
                         string.Format("segmentCoeffMap contains entry for 'Segment': {0} that doesn't exist in segmentDefinitions array", key));

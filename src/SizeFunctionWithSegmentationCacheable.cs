@@ -223,8 +223,9 @@ namespace ModelFramework
                 }
                 sb.Append(string.Format(keystring, found));
             }
+            // Until location values are set, the cached entry is still null and gives NaN too.
             if (choice == null)
-                choice = cache[sb.ToString()];
+                choice = cache[sb.ToString()] ?? Enumerable.Repeat<double>(double.NaN, LocationEnd - LocationStart + 1).ToArray();
             for (int i = 0; i < FunctionValues.Length; i++)
                 FunctionValues[i] = choice[i];
             return true;

@@ -147,6 +147,15 @@ namespace ModelFramework.Tests
             Assert.Equal(Rounded(new[] { Math.Sqrt(32), 0.0, Math.Sqrt(6) }), Rounded(cacheable.FunctionValues));
             cacheable.SetCurrentSegmentationValue("hh", new object[] { 1 }, true);
             Assert.Equal(Rounded(new[] { Math.Sqrt(12), 0.0, Math.Sqrt(6) }), Rounded(cacheable.FunctionValues));
+
+            // A segment value given before the location values leaves NaN until they come.
+            var early = (SizeFunctionWithSegmentationCacheable)SizeFactory.CreateSizeFunction(Serializer.Deserialize<Dictionary<string, object>>(
+                "{'lsm':0.5,'useExpCoeffs':false,'locationStart':3,'locationEnd':5,'durableCoeffs':[1,2],'transientCoeffs':[]}"), Parse(IncomeSegment), Parse(employmentMap));
+            early.SetCurrentSegmentationValue("hh", new object[] { 2 }, true);
+            Assert.All(early.FunctionValues, v => Assert.True(double.IsNaN(v)));
+            early.InitializeDurableLocationValues(Zones(), EmploymentAndHouseholds);
+            early.UseExpValues = true;
+            Assert.Equal(Rounded(new[] { Math.Sqrt(32), 0.0, Math.Sqrt(6) }), Rounded(early.FunctionValues));
         }
 
         /// <summary>
