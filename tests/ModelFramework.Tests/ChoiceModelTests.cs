@@ -12,7 +12,7 @@ namespace ModelFramework.Tests
         private static readonly double[] None = new double[0];
 
         [Fact]
-        public void MonteCarloDrawsRepeatFromSeedOrIndex()
+        public async Task MonteCarloDrawsRepeatFromSeedOrIndex()
         {
             var weights = new[] { 1.0, 0.0, 3.0 };
             Func<MonteCarlo, List<int>> draws = monteCarlo =>
@@ -33,12 +33,12 @@ namespace ModelFramework.Tests
 
             var random = new ReproducibleRandom(7);
             // Draws from many threads at once on one generator match the same draws made one by one.
-            var parallel = new double[20000];
-            Task.WaitAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            var parallel = new double[200000];
+            await Task.WhenAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
             {
                 for (int i = t; i < parallel.Length; i += 4)
                     parallel[i] = random[i, 2.0];
-            }, TaskCreationOptions.LongRunning)).ToArray());
+            }, TaskCreationOptions.LongRunning)));
             var single = new ReproducibleRandom(7);
             Assert.Equal(Enumerable.Range(0, parallel.Length).Select(i => single[i] * 2.0), parallel);
             var indexed = new MonteCarlo(random);

@@ -110,7 +110,7 @@ namespace ModelFramework.Tests
         }
 
         [Fact]
-        public void WrittenTablesReadBack()
+        public async Task WrittenTablesReadBack()
         {
             string folder = NewFolder();
             string legacy = System.IO.Path.Combine(folder, "legacy.dbf");
@@ -137,11 +137,11 @@ namespace ModelFramework.Tests
             string shared = System.IO.Path.Combine(folder, "shared.dbf");
             var sharedWriter = Output(shared, "NAME", "INC", "CNT");
             sharedWriter.OpenFileForWriting(columns);
-            Task.WaitAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            await Task.WhenAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
             {
                 for (int i = t; i < 20000; i += 4)
                     sharedWriter.WriteRecord(new object[] { "r" + i, i + 0.5, i });
-            }, TaskCreationOptions.LongRunning)).ToArray());
+            }, TaskCreationOptions.LongRunning)));
             sharedWriter.CloseFile();
             var rows = Rows(Input(shared, "'NAME','INC','CNT'"));
             Assert.Equal(Enumerable.Range(0, 20000), rows.Select(r => (int)r[2]).OrderBy(x => x));
