@@ -38,7 +38,7 @@ namespace ModelFramework
         public DbfChunkCoordinator(DbfDataChunker chunker1, DbfDataChunker chunker2)
         {
             this.chunkers = new DbfDataChunker[] { chunker1, chunker2 };
-            currentZones = new int?[2];
+            currentZones = new int?[NCHUNKERS];
             Initialize();
         }
         #endregion
@@ -73,7 +73,7 @@ namespace ModelFramework
                 return false;
             }
 
-            List<IList>[] chunks = new List<IList>[2];
+            List<IList>[] chunks = new List<IList>[NCHUNKERS];
 
             int i = 0;
             foreach (var cz in currentZones)
@@ -137,7 +137,7 @@ namespace ModelFramework
 
         private void Initialize()
         {
-            currentData = new List<IList>[2];
+            currentData = new List<IList>[NCHUNKERS];
 
             for (int i = 0; i < NCHUNKERS; i++)
             {

@@ -91,9 +91,9 @@ namespace ModelFramework
         public PersonTourDaySlots(List<PersonTourDaySlots> group)
             : this()
         {
-            int[] arrivalCount = new int[48];       // Count of arrivals in that 30-minute-slot
-            int[] deptCount = new int[48];          // Count of departures in that 30-minute-slot
-            bool[] isUnavail = new bool[48];        // True if person has any constraining other commitments in this slot
+            int[] arrivalCount = new int[N_TIME_PERIODS];       // Count of arrivals in that 30-minute-slot
+            int[] deptCount = new int[N_TIME_PERIODS];          // Count of departures in that 30-minute-slot
+            bool[] isUnavail = new bool[N_TIME_PERIODS];        // True if person has any constraining other commitments in this slot
             bool allSlotsUnAvail = false;           // True if person has any other commitments
 
             foreach (var tds in group)
@@ -219,7 +219,7 @@ namespace ModelFramework
         /// <returns></returns>
         public int GetAllFreeSlots()
         {
-            return GetFreeSlotsInInclusiveInterval(0, 47);
+            return GetFreeSlotsInInclusiveInterval(FIRST_TIME_PERIOD_INDEX, LAST_TIME_PERIOD_INDEX);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace ModelFramework
         public int GetAfternoonFreeTime()
         {
             // 12 noon <= x <= 4:30p
-            return GetFreeSlotsInInclusiveInterval(18, 27);
+            return GetFreeSlotsInInclusiveInterval((int)TimeSlot._12Noon, (int)TimeSlot._4_30PM);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace ModelFramework
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            for (int n = 47; n >= 0; n--)
+            for (int n = LAST_TIME_PERIOD_INDEX; n >= FIRST_TIME_PERIOD_INDEX; n--)
             {
                 if (ArrivalPeriods3AMBased[n] > 0)
                 {

@@ -64,18 +64,18 @@ namespace ModelFramework.Extensions
 		/// </summary>
 		public static bool IsAMPeakPeriod(this TimeSlot timeSlot)
         {
-            return (int)timeSlot >= 7 && (int)timeSlot <= 11;
+            return timeSlot >= TimeSlot._6_30AM && timeSlot <= TimeSlot._8_30AM;
         }
 
 		public static bool IsMidDayPeriod(this TimeSlot timeSlot)
 		{
 			// Slot 12 is 9:00 AM and slot 24 is 3:00 to 3:29 PM.
-			return (int)timeSlot >= 12 && (int)timeSlot <= 24;
+			return timeSlot >= TimeSlot._9AM && timeSlot <= TimeSlot._3PM;
 		}
 
 		public static bool IsPMPeakPeriod(this TimeSlot timeSlot)
 		{
-			return (int)timeSlot >= 25 && (int)timeSlot <= 31;
+			return timeSlot >= TimeSlot._3_30PM && timeSlot <= TimeSlot._6_30PM;
 		}
 
         /// <summary>
@@ -84,21 +84,21 @@ namespace ModelFramework.Extensions
         /// </summary>
         public static bool IsNightPeriod(this TimeSlot timeSlot)
         {
-            return ((int)timeSlot >= 32 && (int)timeSlot <= 47) ||
-                    (int)timeSlot <= 6;
+            return (timeSlot >= TimeSlot._7PM && timeSlot <= TimeSlot._2_30AM) ||
+                    timeSlot <= TimeSlot._6AM;
         }
 
         public static bool Is6PmToMidnight(this TimeSlot timeSlot)
         {
             // Slot 30 is 6:00 PM, and the upper bound excludes 42 (midnight), so the last slot
             // included is 41 (11:30 PM).
-            return ((int)timeSlot >= 30 && (int)timeSlot < 42);
+            return (timeSlot >= TimeSlot._6PM && timeSlot < TimeSlot._Midnight);
         }
 
         public static bool IsLunchPeriod(this TimeSlot timeSlot)
 		{
 			// Slots 16 to 20 cover 11:00 AM to 1:29 PM.
-			return (int)timeSlot >= 16 && (int)timeSlot <= 20;
+			return timeSlot >= TimeSlot._11AM && timeSlot <= TimeSlot._1PM;
 		}
         /// <summary>
         /// Returns the 30 minute time slot as a 24 hour time based on midnight. For example, slot 0 
