@@ -256,10 +256,10 @@ namespace ModelFramework
 			//
 			// Make sure there are no duplicate column names
 			//
-			var formula = serializer.Deserialize<List<ArrayList>>(dataReference["parameters"].ToString());
-			if (formula.Count > 1)
+			var parameters = serializer.Deserialize<List<ArrayList>>(dataReference["parameters"].ToString());
+			if (parameters.Count > 1)
 			{
-				var pairs = new PairwiseCollection<ArrayList>(formula);
+				var pairs = new PairwiseCollection<ArrayList>(parameters);
 				var duplicateColumnNames = new List<string>();
 				foreach (var pair in pairs)
 				{
@@ -278,7 +278,7 @@ namespace ModelFramework
 				}
 			}
 
-			return formula;
+			return parameters;
 		}
 
 		private List<string> GetRowNames(Dictionary<string, object> dataReference)

@@ -770,7 +770,7 @@ namespace ModelFramework
         }
         private object lockObject = new object();
 
-        #region subscrarp - col def struct to keep track of all the attributes about a dbf column that are needed by the .Net Framework fast.dbf calls
+        #region ColumnDefinition - col def struct to keep track of all the attributes about a dbf column that are needed by the .Net Framework fast.dbf calls
         public class ColumnDefinition
         {
             public enum DbfDataType : int

@@ -100,21 +100,21 @@ namespace ModelFramework
             {
                 // Input files are read whole at construction; a missing file throws here rather
                 // than on first use.
-                List<string> config = new List<string>(System.IO.File.ReadAllLines(Filename));
+                List<string> lines = new List<string>(System.IO.File.ReadAllLines(Filename));
 
                 if (hasHeader)
                 {
                     // Split treats every character of Delimiter as a separator, so a delimiter of
                     // ", " splits on both comma and space; quoted fields are not recognised on
                     // read.
-                    Header = config[0].Split(Delimiter.ToCharArray());
-                    config.RemoveAt(0);
+                    Header = lines[0].Split(Delimiter.ToCharArray());
+                    lines.RemoveAt(0);
                 }
 
                 // Replaces the list created above, so input rows are string[] values, one per
                 // line, with the header line already removed.
-                data = new List<object>(config.Count);
-                foreach (string row in config)
+                data = new List<object>(lines.Count);
+                foreach (string row in lines)
                     data.Add(row.Split(Delimiter.ToCharArray()));
             }
         }

@@ -24,7 +24,7 @@ namespace ModelFramework
         public double [] this [int rowIndex]
 
         {
-            set { theWriter.set_Row( currentCore, rowIndex, value ); }
+            set { theWriter.SetRow( currentCore, rowIndex, value ); }
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace ModelFramework
             // The core name is checked before writing, so an unknown name fails here rather than
             // inside the writer.
             set { CheckCoreName( coreName );
-            theWriter.set_Row( coreName, rowIndex, value ); }
+            theWriter.SetRow( coreName, rowIndex, value ); }
         }
         #endregion
 
@@ -62,9 +62,9 @@ namespace ModelFramework
                 var theCoreNames = theWriter.MatrixNames.AsReadOnly();
                 // A null or empty coreNames list skips the check and accepts the writer as it is.
                 if (null != coreNames && coreNames.Count > 0) {
-                    foreach (var name2 in coreNames) {
-                        var idx = theCoreNames.IndexOf(name2);
-                        if (idx == -1) problems.Add(String.Format("core name '{0}' not found in matrix file", name2));
+                    foreach (var coreName in coreNames) {
+                        var idx = theCoreNames.IndexOf(coreName);
+                        if (idx == -1) problems.Add(String.Format("core name '{0}' not found in matrix file", coreName));
                     }
                 }
             }

@@ -133,8 +133,8 @@ namespace ModelFramework
         /// </summary>
         private T GetInitializingValueForData()
         {
-            T tempType = new T();
-            switch (tempType.GetType().ToString())
+            T defaultValue = new T();
+            switch (defaultValue.GetType().ToString())
             {
                 case "System.Double":
                     return (T)(object)double.NaN;
@@ -143,7 +143,7 @@ namespace ModelFramework
                 case "System.Int64":
                     return (T)(object)Int64.MaxValue;
                 default:
-                    return (T)(object)tempType;
+                    return defaultValue;
             }
         }
         #endregion

@@ -22,28 +22,28 @@ namespace ModelFramework
             if (reader.TokenType == JsonToken.Null) return null;
             if (reader.TokenType != JsonToken.StartArray)
             {
-                // Expected shape: [regType, num, inc, [nestNums...], [dataCols...]]; regType is
-                // read but never stored.
+                // Expected shape: [regType, nodeId, nestCoefficient, [alternativeIds...],
+                // [nodeIds...]]; regType is read but never stored.
                 throw new Exception("Unexpected token parsing node. Expected StartArray, got " + reader.TokenType);
             }
             reader.Read();
             string regType = (string)reader.Value;
             reader.Read();
-            int num = Convert.ToInt32(reader.Value);
+            int nodeId = Convert.ToInt32(reader.Value);
             reader.Read();
-            double inc = Convert.ToDouble(reader.Value);
+            double nestCoefficient = Convert.ToDouble(reader.Value);
             reader.Read();
             if (reader.TokenType != JsonToken.StartArray)
             {
                 throw new Exception("Unexpected token parsing node. Expected StartArray, got " + reader.TokenType);
             }
             reader.Read();
-            List<int> nestNums = new List<int>();
+            List<int> alternativeIds = new List<int>();
             // An empty inner array ends the loop at once; a null value (JSON null) also stops it
             // early, which leaves the reader out of step.
             while (reader.TokenType != JsonToken.EndArray)
             {
-                nestNums.Add(Convert.ToInt32(reader.Value));
+                alternativeIds.Add(Convert.ToInt32(reader.Value));
                 reader.Read();
                 if (reader.Value == null) { break; }
             }
@@ -53,10 +53,10 @@ namespace ModelFramework
                 throw new Exception("Unexpected token parsing node. Expected StartArray, got " + reader.TokenType);
             }
             reader.Read();
-            List<int> dataCols = new List<int>();
+            List<int> nodeIds = new List<int>();
             while (reader.TokenType != JsonToken.EndArray)
             {
-                dataCols.Add(Convert.ToInt32(reader.Value));
+                nodeIds.Add(Convert.ToInt32(reader.Value));
                 reader.Read();
                 if (reader.Value == null) { break; }
             }
@@ -66,7 +66,7 @@ namespace ModelFramework
             {
                 throw new Exception("Unexpected token parsing node. Expected EndArray, got " + reader.TokenType);
             }
-            return new NestNode(num, inc, nestNums.ToArray(), dataCols.ToArray());
+            return new NestNode(nodeId, nestCoefficient, alternativeIds.ToArray(), nodeIds.ToArray());
         }
 
         public override void WriteJson(JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)

@@ -59,8 +59,8 @@ namespace ModelFramework
         {
             // Built before the segments so every definition gets its durable and transient maps by
             // its position in segmentDefs.
-            var seglists = CreateSegmentCoeffMaps(segmentCoeffMaps, "durable");
-            var slists = CreateSegmentCoeffMaps(segmentCoeffMaps, "transient");
+            var durableMapLists = CreateSegmentCoeffMaps(segmentCoeffMaps, "durable");
+            var transientMapLists = CreateSegmentCoeffMaps(segmentCoeffMaps, "transient");
             
             var retVal = new List<SegmentDefinition>();
             for (int segDefIndex = 0; segDefIndex < segmentDefs.Count; segDefIndex++)
@@ -78,26 +78,26 @@ namespace ModelFramework
                     allowOutOfRangeValues = (Boolean)segDef["AllowOutOfRangeValues"];
                 }
 
-                SegmentCoeffMap[] segCoeffPerSegment = null;
-                if (seglists.ContainsKey(segDefIndex))
+                SegmentCoeffMap[] durableCoeffPerSegment = null;
+                if (durableMapLists.ContainsKey(segDefIndex))
                 {
-                    segCoeffPerSegment = seglists[segDefIndex].ToArray();
+                    durableCoeffPerSegment = durableMapLists[segDefIndex].ToArray();
                 }
 
                 SegmentCoeffMap[] transientCoeffPerSegment = null;
-                if (slists.ContainsKey(segDefIndex))
+                if (transientMapLists.ContainsKey(segDefIndex))
                 {
-                    transientCoeffPerSegment = slists[segDefIndex].ToArray();
+                    transientCoeffPerSegment = transientMapLists[segDefIndex].ToArray();
                 }
 
-	            var newSegDef = new SegmentDefinition(name, dataRef, offset, range, segCoeffPerSegment, transientCoeffPerSegment, allowOutOfRangeValues);
+	            var newSegDef = new SegmentDefinition(name, dataRef, offset, range, durableCoeffPerSegment, transientCoeffPerSegment, allowOutOfRangeValues);
                 retVal.Add(newSegDef);
             }
 
             // Each map must point to an existing segment definition; an index that is negative or
             // too high is rejected here.
             int maxSegIndex = retVal.Count - 1;
-            foreach (int key in seglists.Keys)
+            foreach (int key in durableMapLists.Keys)
             {
                 if (key < 0 || key > maxSegIndex)
                 {
@@ -106,7 +106,7 @@ namespace ModelFramework
                 }
             }
 
-            foreach (int key in slists.Keys)
+            foreach (int key in transientMapLists.Keys)
             {
                 if (key < 0 || key > maxSegIndex)
                 {

@@ -57,7 +57,7 @@ namespace Data
         /// Writes the row of the named core for a zone numbered from 1; values holds one value per
         /// zone.
         /// </summary>
-        public void set_Row(string coreName, int zone, double[] values)
+        public void SetRow(string coreName, int zone, double[] values)
         {
             int core = MatrixNames.IndexOf(coreName);
             if (core == -1 || zone < 1 || zone > NumZones || values.Length != NumZones)

@@ -173,12 +173,12 @@ namespace ModelFramework.Extensions
             r.AppendLine();
             for (int i = 0; i < length; i++)
             {
-                var name = row[i].ToString();
+                var value = row[i].ToString();
                 // Values that start with a NUL character are shown as null, like empty ones,
                 // because such a value is padding rather than text.
-                if (string.IsNullOrEmpty(name) || name.StartsWith("\0")) name = "[null]";
-                if (name.Length > 20) name = name.Substring(0, 20);
-                r.AppendFormat("{0,20}{1,20}", dataRef.DataNames[i], name);
+                if (string.IsNullOrEmpty(value) || value.StartsWith("\0")) value = "[null]";
+                if (value.Length > 20) value = value.Substring(0, 20);
+                r.AppendFormat("{0,20}{1,20}", dataRef.DataNames[i], value);
                 r.AppendLine();
             }
             r.AppendLine();
