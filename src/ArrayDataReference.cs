@@ -14,8 +14,7 @@ namespace ModelFramework
             
             // The "data" key is required. DataNames and ConnectionParameters are left null by this
             // constructor.
-            double[][] tempData = ConvertJsonDataToTwoDArray(dataReference["data"]);
-            this.data = tempData;
+            this.data = ConvertJsonDataToTwoDArray(dataReference["data"]);
         }
         #endregion
 

@@ -283,8 +283,7 @@ namespace ModelFramework
 
 		private List<string> GetRowNames(Dictionary<string, object> dataReference)
 		{
-			var rowNames = serializer.Deserialize<List<string>>(dataReference["rows"].ToString());
-			return rowNames;
+			return serializer.Deserialize<List<string>>(dataReference["rows"].ToString());
 		}
 
 		/// <summary>
@@ -293,14 +292,12 @@ namespace ModelFramework
 		/// </summary>
 		private List<T> GetValues<T>(object values)
 		{
-			var returnValues = serializer.Deserialize<List<T>>(values.ToString());
-			return returnValues;
+			return serializer.Deserialize<List<T>>(values.ToString());
 		}
 
         private List<IList<T>> GetValueGrid<T>(object values)
         {
-            var returnValues = serializer.Deserialize<List<IList<T>>>(values.ToString());
-            return returnValues;
+            return serializer.Deserialize<List<IList<T>>>(values.ToString());
         }
 
         #endregion

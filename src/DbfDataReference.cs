@@ -609,7 +609,7 @@ namespace ModelFramework
                     }
 
                     // a single 'IList<object[]>'; filtering happens later.
-                    AddData((object) lineData);
+                    AddData(lineData);
 
                     // max recs for test case
                     if (++bailout >= MaxRecords)

@@ -137,9 +137,7 @@ namespace ModelFramework
 
 		public List<IList> GetPersonsForHousehold(int hhid)
 		{
-			List<IList> personsForHh = GetRelatedItemsForHousehold(hhid);
-
-			return personsForHh;
+			return GetRelatedItemsForHousehold(hhid);
 		}
 
 		private IListColumnIndexComparer comparer = null;
@@ -257,8 +255,8 @@ namespace ModelFramework
 			// if this class lost its reference to the chunkers, we would have to have a reference that is not nulled and we do not want to wait for the GC
 			if (thisClassIsResponsibleForDisposingOfChunkers)
 			{
-				((IDisposable)householdChunker).Dispose();
-				((IDisposable)personChunker).Dispose();
+				householdChunker.Dispose();
+				personChunker.Dispose();
 			}
 		}
 	}

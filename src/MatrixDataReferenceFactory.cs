@@ -38,9 +38,7 @@ namespace ModelFramework
 			ExtractAndCheckMatrixConfigData(dataReference, out coreNames, out name, out fileName, out startTime, out endTime, out isHighwayTimeSpanMatrix);
 			Matrix matrix = new Matrix(fileName);
 
-			MatrixReaderDataReference matrixReferenceData = new MatrixReaderDataReference(name, coreNames, matrix, startTime, endTime, isHighwayTimeSpanMatrix);
-
-			return matrixReferenceData;
+			return new MatrixReaderDataReference(name, coreNames, matrix, startTime, endTime, isHighwayTimeSpanMatrix);
 		}
 
 
@@ -104,10 +102,7 @@ namespace ModelFramework
 			int zones = Convert.ToInt32(dataReference[ZONES_KEYWORD]);
 			MatrixWriter matrix = new MatrixWriter(fileName, zones, coreNames.Count, coreNames.ToArray());
 
-			MatrixWriterDataReference matrixReferenceData 
-				= new MatrixWriterDataReference(name, coreNames, matrix, startTime, endTime, isHighwayTimeSpanMatrix);
-
-			return matrixReferenceData;
+			return new MatrixWriterDataReference(name, coreNames, matrix, startTime, endTime, isHighwayTimeSpanMatrix);
 		}
 	}
 }

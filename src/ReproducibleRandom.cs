@@ -45,8 +45,7 @@ namespace ModelFramework
             }
             // Math.Abs throws OverflowException when the hash's first four bytes read as
             // Int32.MinValue.
-            int result = Math.Abs(BitConverter.ToInt32(hash, 0));
-            return result;
+            return Math.Abs(BitConverter.ToInt32(hash, 0));
         }
 
         public int this[int index, int maxValue]

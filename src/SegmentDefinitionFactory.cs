@@ -34,9 +34,7 @@ namespace ModelFramework
                 // The cast expects the JSON parser to have produced a boxed Int64; any other boxed
                 // type throws InvalidCastException.
                 int segDefIndex = Convert.ToInt32((Int64)scm["Segment"]);
-                List<List<double>> coeffList = null;
-                string coeffString = scm["Coefficients"].ToString();
-                coeffList = serializer.Deserialize<List<List<double>>>(coeffString);
+                List<List<double>> coeffList = serializer.Deserialize<List<List<double>>>(scm["Coefficients"].ToString());
                 int offset = Convert.ToInt32((Int64)scm["Offset"]);
 
                 segCoeffMap.WhichVector = vec;
@@ -44,12 +42,12 @@ namespace ModelFramework
                 segCoeffMap.VectorOffset = offset;
                 segCoeffMap.Coefficients = this.ConvertListOfListOfDouble(coeffList);
                 
-                if (!scmapLists.ContainsKey((int)segDefIndex))
+                if (!scmapLists.ContainsKey(segDefIndex))
                 {
-                    scmapLists[(int)segDefIndex] = new List<SegmentCoeffMap>();
+                    scmapLists[segDefIndex] = new List<SegmentCoeffMap>();
                 }
 
-                scmapLists[(int)segDefIndex].Add(segCoeffMap);
+                scmapLists[segDefIndex].Add(segCoeffMap);
             }
 
             return scmapLists;

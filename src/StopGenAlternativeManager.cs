@@ -81,8 +81,7 @@ namespace ModelFramework
 
         private StopAlternative GenerateAlternative()
         {
-            StopAlternative alt = this.CreateStopAlternative((Convert.ToInt32(this.intrinsicValues[0])), this.altSpecificConsts[0]);
-            return alt;
+            return this.CreateStopAlternative(Convert.ToInt32(this.intrinsicValues[0]), this.altSpecificConsts[0]);
         }
 
         private StopAlternative CreateStopAlternative(int intrinsicValue, double asc)
