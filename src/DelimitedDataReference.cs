@@ -184,9 +184,8 @@ namespace ModelFramework
             StreamWriter writer = new StreamWriter(Filename, false);
             foreach (object line in data)
             {
-                // Rows that are not object[] are written with ToString(); this includes string[]
-                // rows read from input and the string[] header, so those print as the array type
-                // name rather than their fields.
+                // Rows that are not object[] are written with ToString(). A string[] row, such as
+                // an input row or the header, is an object[] too, so it is written field by field.
                 var arr = line as object[];
                 if (arr == null)
                     writer.WriteLine(line.ToString());

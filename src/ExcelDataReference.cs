@@ -15,14 +15,13 @@ namespace ModelFramework
     [SuppressMessage( "Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling" )]
     public class ExcelDataReference : IDataReference {
 
+        private readonly LOG4NET.ILog log = LOG4NET.LogManager.GetLogger( typeof( ExcelDataReference ) );
+        #region Connection String
+
         /// <summary>
         /// The base string is a template: GetConnectionString replaces the data source with
         /// fileName and keeps the provider and the header setting.
         /// </summary>
-        private readonly LOG4NET.ILog log = LOG4NET.LogManager.GetLogger( typeof( ExcelDataReference ) );
-        #region Connection String
-
-        // build the connection string
         private const string baseConnectionString =
             "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=c:\\myFolder\\myExcel2007file.xlsx;Extended Properties=\"Excel 12.0 Xml;HDR=YES\";";
         #endregion
